@@ -1,5 +1,4 @@
 using System;
-using System.Data.Services.Client;
 using SABClientNSwag;
 using System.Security;
 using System.Security.Cryptography;

@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Security;
 using SABClientNSwag;
+using SecureAnyBox.PowerShell.Common;
 using System.Management.Automation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;

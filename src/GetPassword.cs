@@ -1,5 +1,4 @@
 using System;
-using System.Data.Services.Client;
 using System.Management.Automation;
 using SABClientNSwag;
 using System.Security;

@@ -27,7 +27,7 @@ namespace SecureAnyBox.PowerShell
 		/// throws ArgumentException.
 		/// </summary>
 		[Parameter(ValueFromPipelineByPropertyName = true, Mandatory = false)]
-		public string Template { get; set; } = "account";
+		public string Template { get; set; } = "Account";
 
 
 		override protected void BeginProcessing ()

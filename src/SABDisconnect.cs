@@ -6,7 +6,7 @@ using System;
 
 namespace SecureAnyBox.PowerShell
 {
-	[Cmdlet(VerbsLifecycle.Disconnect, "SAB")]
+	[Cmdlet(VerbsCommunications.Disconnect, "SAB")]
 	[OutputType(typeof(Record))]
 	public class SABDisconnect : AuthenticatedCmdlet
 	{

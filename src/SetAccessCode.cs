@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Data.Services.Client;
 using System.Management.Automation;
 using SecureAnyBox.PowerShell.Common;
 using SABClientNSwag;

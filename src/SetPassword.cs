@@ -1,6 +1,5 @@
 using System.Management.Automation;
 using SABClientNSwag;
-using System.Data.Services.Client;
 using System;
 using SecureAnyBox.PowerShell.Common;
 using System.Security;
