@@ -105,8 +105,6 @@ namespace SecureAnyBox.PowerShell.Common
 
         private string ReadSecret(string caption)
         {
-            if (Host.UI == null)
-                return null;
             Host.UI.Write(caption + ": ");
             return GetPassword(Host.UI.ReadLineAsSecureString());
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.IO;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
@@ -13,6 +14,16 @@ namespace Security.Tests
     /// </summary>
     public sealed class PsSession : IDisposable
     {
+        private static readonly Lazy<string> StandIn = new Lazy<string>(() =>
+        {
+            var app = VaultServer.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            app.StartAsync().GetAwaiter().GetResult();
+            return app.Urls.First();
+        });
+
+        /// <summary>The stand-in vault server, started in this process on a free loopback port.</summary>
+        public static string Url => StandIn.Value;
+
         private readonly Runspace _runspace;
 
         public PsSession()
@@ -22,6 +33,19 @@ namespace Security.Tests
             _runspace = RunspaceFactory.CreateRunspace(state);
             _runspace.Open();
             Run("$ErrorActionPreference = 'Stop'");
+        }
+
+        /// <summary>A session logged in as a seeded user.</summary>
+        public static PsSession Connected(string user = "admin", string password = "admin-pw")
+        {
+            var ps = new PsSession();
+            ps.Run($"Connect-SAB {Url} -Username {user} -Password {Secure(password)}");
+            return ps;
+        }
+
+        public static string Secure(string text)
+        {
+            return $"(ConvertTo-SecureString '{text}' -AsPlainText -Force)";
         }
 
         public Collection<PSObject> Run(string script)
