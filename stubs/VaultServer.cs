@@ -57,11 +57,67 @@ public static class VaultServer
 		public Dictionary<string, string> Attributes { get; set; }
 	}
 
+	public class Ticket
+	{
+		public string Name { get; set; }
+		public long BoxId { get; set; }
+		public string Platform { get; set; }
+	}
+
+	public class Requirements
+	{
+		public int MinLength { get; set; }
+		public int MinDigits { get; set; }
+		public int MinLower { get; set; }
+		public int MinUpper { get; set; }
+		public int MinSpecial { get; set; }
+		public int MinEntropy { get; set; }
+		public bool UseDigits { get; set; }
+		public bool UseLower { get; set; }
+		public bool UseUpper { get; set; }
+		public bool UseSpecial { get; set; }
+		public string IncludeChars { get; set; }
+		public string ExcludeChars { get; set; }
+	}
+
+	static readonly Requirements LoginPolicy = new() { MinLength = 16, MinDigits = 2, MinLower = 2, MinUpper = 2, MinSpecial = 2, UseDigits = true, UseLower = true, UseUpper = true, UseSpecial = true };
+	static readonly Requirements AccessCodePolicy = new() { MinLength = 6, UseDigits = true };
+
+	/// <summary>
+	/// A random password with the minimum counts of each class, the rest from the classes switched
+	/// on and the characters to include, none to exclude, long enough for MinEntropy bits.
+	/// </summary>
+	static string Generate(Requirements q)
+	{
+		string Allowed(string chars) => new string(chars.Distinct().Where(c => !(q.ExcludeChars ?? "").Contains(c)).ToArray());
+		string digits = Allowed(q.UseDigits ? "0123456789" : ""), lower = Allowed(q.UseLower ? "abcdefghijklmnopqrstuvwxyz" : "");
+		string upper = Allowed(q.UseUpper ? "ABCDEFGHIJKLMNOPQRSTUVWXYZ" : ""), special = Allowed(q.UseSpecial ? "!#$%&*+-=?@_~" : "");
+		string pool = Allowed(digits + lower + upper + special + q.IncludeChars);
+		if (pool.Length == 0)
+			throw new Fail(400, "The requirements leave no characters to choose from");
+		var chars = new List<char>();
+		void Add(string from, int count)
+		{
+			if (count > 0 && from.Length == 0)
+				throw new Fail(400, "The requirements leave no characters to choose from");
+			for (int i = 0; i < count; i++)
+				chars.Add(from[RandomNumberGenerator.GetInt32(from.Length)]);
+		}
+		Add(digits, q.MinDigits);
+		Add(lower, q.MinLower);
+		Add(upper, q.MinUpper);
+		Add(special, q.MinSpecial);
+		int length = Math.Max(q.MinLength, pool.Length > 1 ? (int)Math.Ceiling(q.MinEntropy / Math.Log2(pool.Length)) : 0);
+		Add(pool, length - chars.Count);
+		return new string(chars.OrderBy(c => RandomNumberGenerator.GetInt32(int.MaxValue)).ToArray());
+	}
+
 	public class Seed
 	{
 		public List<User> Users { get; set; }
 		public List<Box> Boxes { get; set; }
 		public List<Rec> Records { get; set; }
+		public List<Ticket> Tickets { get; set; }
 	}
 
 	/// <summary>A record's secret data is its password and its attributes named "sec-...".</summary>
@@ -90,6 +146,7 @@ public static class VaultServer
 		var app = builder.Build();
 		var seed = JsonSerializer.Deserialize<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")), JsonSerializerOptions.Web);
 		var sessions = new Dictionary<string, Session>();
+		var files = new Dictionary<(long, string), (string Name, byte[] Data)>();
 		var boxes = seed.Boxes;
 		var records = seed.Records;
 		long next = boxes.Select(b => b.Id.Value).Concat(records.Select(r => r.Id.Value)).Max();
@@ -240,6 +297,68 @@ public static class VaultServer
 			return new { record = secrets ? rec : WithSecretsOf(rec, null) };
 		});
 		app.MapDelete("/api/records/{id}", (HttpContext ctx, long id) => records.Remove(RecOf(id, Me(ctx))));
+
+		app.MapGet("/api/records/{id}/password", (HttpContext ctx, long id) =>
+		{
+			var me = Me(ctx);
+			var rec = RecOf(id, me);
+			Code(ctx, me, true);
+			return new { password = rec.Password };
+		});
+		app.MapPut("/api/records/{id}/password", (HttpContext ctx, Rec body, long id) =>
+		{
+			var me = Me(ctx);
+			var rec = RecOf(id, me);
+			Code(ctx, me, true);
+			CheckPasswords(body);
+			rec.Password = body.Password;
+			rec.PasswordRe = body.PasswordRe;
+		});
+		// The file's name goes into the attribute, its bytes beside the record.
+		app.MapPost("/api/records/{id}/files/{attribute}", async (HttpContext ctx, long id, string attribute) =>
+		{
+			var me = Me(ctx);
+			var rec = RecOf(id, me);
+			Code(ctx, me, true);
+			var file = (await ctx.Request.ReadFormAsync()).Files[0];
+			using var data = new MemoryStream();
+			await file.CopyToAsync(data);
+			files[(id, attribute)] = (file.FileName, data.ToArray());
+			rec.Attributes[attribute] = file.FileName;
+		});
+		// A name outside ASCII goes percent-escaped in UTF-8 into filename*, as Get-File reads it.
+		app.MapGet("/api/records/{id}/files/{attribute}", (HttpContext ctx, long id, string attribute) =>
+		{
+			var me = Me(ctx);
+			RecOf(id, me);
+			Code(ctx, me, true);
+			if (!files.TryGetValue((id, attribute), out var file))
+				throw new Fail(404, $"Record {id} has no file in {attribute}");
+			var ascii = new string(file.Name.Select(c => c < 127 && c >= ' ' && c != '"' ? c : '_').ToArray());
+			ctx.Response.Headers.ContentDisposition = $"attachment; filename=\"{ascii}\"" + (ascii == file.Name ? "" : "; filename*=" + Uri.EscapeDataString(file.Name));
+			return Results.Bytes(file.Data, "application/octet-stream");
+		});
+
+		app.MapGet("/api/passwords/{type}", (HttpContext ctx, string type) =>
+		{
+			Me(ctx);
+			var policy = type switch { "Login" => LoginPolicy, "AccessCode" => AccessCodePolicy, _ => throw new Fail(404, $"No password policy {type}") };
+			return new { password = Generate(policy) };
+		});
+		app.MapPost("/api/passwords", (HttpContext ctx, Requirements body) =>
+		{
+			Me(ctx);
+			return new { password = Generate(body ?? throw new Fail(400, "No password requirements given")) };
+		});
+
+		// Needs no login: the ticket opens one box, whose account for this station and user it gives.
+		app.MapGet("/api/station-password", (string ticket, string station, string user, string platform) =>
+		{
+			var t = seed.Tickets.FirstOrDefault(t => t.Name == ticket);
+			var rec = records.FirstOrDefault(r => r.BoxId == t?.BoxId && r.ServerAddress == station && r.LoginName == user);
+			string error = t == null ? "Unknown ticket" : t.Platform != null && t.Platform != platform ? "Wrong platform" : rec == null ? "No account of this user on this station" : null;
+			return error == null ? $"OK,{Uri.EscapeDataString(rec.LoginName)},{Uri.EscapeDataString(rec.Password ?? "")}" : $"ERROR,{Uri.EscapeDataString(error)}";
+		});
 
 		return app;
 	}
