@@ -93,8 +93,6 @@ public static class VaultServer
 		string digits = Allowed(q.UseDigits ? "0123456789" : ""), lower = Allowed(q.UseLower ? "abcdefghijklmnopqrstuvwxyz" : "");
 		string upper = Allowed(q.UseUpper ? "ABCDEFGHIJKLMNOPQRSTUVWXYZ" : ""), special = Allowed(q.UseSpecial ? "!#$%&*+-=?@_~" : "");
 		string pool = Allowed(digits + lower + upper + special + q.IncludeChars);
-		if (pool.Length == 0)
-			throw new Fail(400, "The requirements leave no characters to choose from");
 		var chars = new List<char>();
 		void Add(string from, int count)
 		{
