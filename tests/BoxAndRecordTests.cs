@@ -24,7 +24,8 @@ namespace Security.Tests
             Assert.Contains(top.Id, ps.Run("Get-SafeBoxes").Select(b => ((SafeBox)b.BaseObject).Id));
             Assert.DoesNotContain(child.Id, ps.Run("Get-SafeBoxes").Select(b => ((SafeBox)b.BaseObject).Id));
             Assert.Equal(child.Id, ps.One<SafeBox>($"Get-SafeBoxes -Id {top.Id}").Id);
-            Assert.Equal((top.Id, SafeBoxType.WHITEBOX), (ps.One<SafeBox>($"Get-SafeBox -Id {child.Id}").ParentId, ps.One<SafeBox>($"Get-SafeBox -Id {child.Id}").Type));
+            var got = ps.One<SafeBox>($"Get-SafeBox -Id {child.Id}");
+            Assert.Equal((top.Id, SafeBoxType.WHITEBOX), (got.ParentId, got.Type));
         }
 
         [Fact]
