@@ -8,13 +8,6 @@ namespace Security.Tests
 {
     public class BoxAndRecordTests
     {
-        private static PsSession WithAccessCode()
-        {
-            var ps = Connected();
-            ps.Run($"Set-AccessCode -AccessCode {Secure("1234")} -Timeout 300");
-            return ps;
-        }
-
         [Fact]
         public void BoxesFormATree()
         {

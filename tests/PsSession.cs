@@ -43,6 +43,14 @@ namespace Security.Tests
             return ps;
         }
 
+        /// <summary>A session logged in as admin, with the access code cached by Set-AccessCode.</summary>
+        public static PsSession WithAccessCode()
+        {
+            var ps = Connected();
+            ps.Run($"Set-AccessCode -AccessCode {Secure("1234")} -Timeout 300");
+            return ps;
+        }
+
         public static string Secure(string text)
         {
             return $"(ConvertTo-SecureString '{text}' -AsPlainText -Force)";

@@ -12,8 +12,7 @@ namespace Security.Tests
     {
         private static (PsSession, long?) WithRecord(string newRecord)
         {
-            var ps = Connected();
-            ps.Run($"Set-AccessCode -AccessCode {Secure("1234")} -Timeout 300");
+            var ps = WithAccessCode();
             var box = ps.One<SafeBox>("Add-SafeBox -Name secrets -Type SAFEBOX");
             return (ps, ps.One<Record>($"{newRecord} | Add-Record -Id {box.Id}").Id);
         }
