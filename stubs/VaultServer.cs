@@ -194,6 +194,15 @@ public static class VaultServer
 		Box BoxOf(long id, User u) => boxes.FirstOrDefault(b => b.Id == id && Sees(b, u)) ?? throw new Fail(404, $"No safe box {id}");
 		Rec RecOf(long id, User u) => records.FirstOrDefault(r => r.Id == id && boxes.Any(b => b.Id == r.BoxId && Sees(b, u))) ?? throw new Fail(404, $"No record {id}");
 
+		// The record, for a route of its secret data, which needs the access code.
+		Rec SecretRecOf(HttpContext ctx, long id)
+		{
+			var me = Me(ctx);
+			var rec = RecOf(id, me);
+			Code(ctx, me, true);
+			return rec;
+		}
+
 		object Status(Session s) => new { authenticated = s.Authenticated };
 
 		app.MapPost("/api/login", (HttpContext ctx, JsonElement body) =>
@@ -298,16 +307,12 @@ public static class VaultServer
 
 		app.MapGet("/api/records/{id}/password", (HttpContext ctx, long id) =>
 		{
-			var me = Me(ctx);
-			var rec = RecOf(id, me);
-			Code(ctx, me, true);
+			var rec = SecretRecOf(ctx, id);
 			return new { password = rec.Password };
 		});
 		app.MapPut("/api/records/{id}/password", (HttpContext ctx, Rec body, long id) =>
 		{
-			var me = Me(ctx);
-			var rec = RecOf(id, me);
-			Code(ctx, me, true);
+			var rec = SecretRecOf(ctx, id);
 			CheckPasswords(body);
 			rec.Password = body.Password;
 			rec.PasswordRe = body.PasswordRe;
@@ -315,9 +320,7 @@ public static class VaultServer
 		// The file's name goes into the attribute, its bytes beside the record.
 		app.MapPost("/api/records/{id}/files/{attribute}", async (HttpContext ctx, long id, string attribute) =>
 		{
-			var me = Me(ctx);
-			var rec = RecOf(id, me);
-			Code(ctx, me, true);
+			var rec = SecretRecOf(ctx, id);
 			var file = (await ctx.Request.ReadFormAsync()).Files[0];
 			using var data = new MemoryStream();
 			await file.CopyToAsync(data);
@@ -327,9 +330,7 @@ public static class VaultServer
 		// A name outside ASCII goes percent-escaped in UTF-8 into filename*, as Get-File reads it.
 		app.MapGet("/api/records/{id}/files/{attribute}", (HttpContext ctx, long id, string attribute) =>
 		{
-			var me = Me(ctx);
-			RecOf(id, me);
-			Code(ctx, me, true);
+			SecretRecOf(ctx, id);
 			if (!files.TryGetValue((id, attribute), out var file))
 				throw new Fail(404, $"Record {id} has no file in {attribute}");
 			var ascii = new string(file.Name.Select(c => c < 127 && c >= ' ' && c != '"' ? c : '_').ToArray());

@@ -35,11 +35,11 @@ namespace Security.Tests
             Run("$ErrorActionPreference = 'Stop'");
         }
 
-        /// <summary>A session logged in as a seeded user.</summary>
-        public static PsSession Connected(string user = "admin", string password = "admin-pw")
+        /// <summary>A session logged in as the seed's admin.</summary>
+        public static PsSession Connected()
         {
             var ps = new PsSession();
-            ps.Run($"Connect-SAB {Url} -Username {user} -Password {Secure(password)}");
+            ps.Run($"Connect-SAB {Url} -Username admin -Password {Secure("admin-pw")}");
             return ps;
         }
 
