@@ -63,6 +63,7 @@ namespace SecureAnyBox.PowerShell
                 rec.Note = Note ?? rec.Note;
                 rec.Password = Password ?? rec.Password;
                 rec.PasswordRe = PasswordRe ?? rec.PasswordRe;
+                rec.Attributes = Attributes ?? rec.Attributes;
 
                 // The -Id parameter is passed to the request, not rec.Id, and the server's Id is
                 // copied back onto the written record.

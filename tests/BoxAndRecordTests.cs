@@ -58,6 +58,8 @@ namespace Security.Tests
             var secure = ps.One<Record>($"Get-Record -Id {added.Id} -IncludeSecure -AccessCode {Secure("1234")}");
             Assert.Equal(("pw", "joe"), (secure.Password, secure.Attributes["sec-loginName"]));
             Assert.Contains("Wrong access code", ps.Error($"Get-Record -Id {added.Id} -IncludeSecure -AccessCode {Secure("0000")}"));
+            var site = ps.One<Record>($"$a = [Collections.Generic.Dictionary[string,string]]::new(); $a['site'] = 'web'; Add-Record -Id {box.Id} -Template Account -Name a -Attributes $a -AccessCode {Secure("1234")}");
+            Assert.Equal("web", ps.One<Record>($"Get-Record -Id {site.Id}").Attributes["site"]);
         }
 
         [Fact]
