@@ -70,10 +70,11 @@ namespace SecureAnyBox.PowerShell
             if (fileName == null)
                 fileName = "file." + this.Id + ".bin";
 
-            // A raw filename* parameter takes priority and is URL-decoded as UTF-8; e.g.
-            // "r%C3%A9sum%C3%A9.pdf" becomes "résumé.pdf".
+            // A raw filename* parameter takes priority; the charset and language prefix before its
+            // last quote is dropped and the rest URL-decoded as UTF-8; e.g.
+            // "UTF-8''r%C3%A9sum%C3%A9.pdf" becomes "résumé.pdf".
             if (!string.IsNullOrWhiteSpace(fileNameStar))
-                fileName = HttpUtility.UrlDecode(fileNameStar, Encoding.UTF8);
+                fileName = HttpUtility.UrlDecode(fileNameStar.Substring(fileNameStar.LastIndexOf('\'') + 1), Encoding.UTF8);
 
             WriteDebug("decoded: " + fileName);
 

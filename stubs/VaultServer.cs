@@ -327,14 +327,14 @@ public static class VaultServer
 			files[(id, attribute)] = (file.FileName, data.ToArray());
 			rec.Attributes[attribute] = file.FileName;
 		});
-		// A name outside ASCII goes percent-escaped in UTF-8 into filename*, as Get-File reads it.
+		// A name outside ASCII goes percent-escaped in UTF-8 into filename*, after its charset prefix.
 		app.MapGet("/api/records/{id}/files/{attribute}", (HttpContext ctx, long id, string attribute) =>
 		{
 			SecretRecOf(ctx, id);
 			if (!files.TryGetValue((id, attribute), out var file))
 				throw new Fail(404, $"Record {id} has no file in {attribute}");
 			var ascii = new string(file.Name.Select(c => c < 127 && c >= ' ' && c != '"' ? c : '_').ToArray());
-			ctx.Response.Headers.ContentDisposition = $"attachment; filename=\"{ascii}\"" + (ascii == file.Name ? "" : "; filename*=" + Uri.EscapeDataString(file.Name));
+			ctx.Response.Headers.ContentDisposition = $"attachment; filename=\"{ascii}\"" + (ascii == file.Name ? "" : "; filename*=UTF-8''" + Uri.EscapeDataString(file.Name));
 			return Results.Bytes(file.Data, "application/octet-stream");
 		});
 
