@@ -75,9 +75,9 @@ namespace SecureAnyBox.PowerShell
         private PSCredential ParseStationPassword(string response)
         {
             string[] items = response.Split(',');
-            // Only two fields are required here, so an "OK" reply with only two fields throws
-            // IndexOutOfRangeException at items[2].
-            if (items.Length < 2)
+            // An "OK" reply needs three fields (status, user, password), any other status two
+            // (status, error text).
+            if (items.Length < ("OK".Equals(items[0]) ? 3 : 2))
             {
                 throw new InvalidDataException("Invalid station password response received!");
             }
