@@ -6,8 +6,6 @@ using System.Security;
 
 namespace SecureAnyBox.PowerShell
 {
-    using Body = Body;
-
     [Cmdlet(VerbsCommon.Set, "Password")]
     [OutputType(typeof(string))]
     public class SetPassword : AuthenticatedCmdlet
