@@ -34,7 +34,7 @@ namespace SecureAnyBox.PowerShell
                 // The code is sent to the server once; nothing from the response is kept or
                 // written.
                 string secretCode = Get2FACode(GetPassword(Code));
-                var response = AsyncRequest(() => GetState().Client.Authenticate2FAsync(secretCode));
+                AsyncRequest(() => GetState().Client.Authenticate2FAsync(secretCode));
             }
             catch (Exception e)
             {

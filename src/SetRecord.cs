@@ -92,7 +92,7 @@ namespace SecureAnyBox.PowerShell
                     rec.Attributes = this.Attributes;
 
                 // finally, update
-                var resp = this.AsyncRequest(() => this.GetState().Client.UpdateRecordAsync(rec,Id, accessCode));
+                this.AsyncRequest(() => this.GetState().Client.UpdateRecordAsync(rec,Id, accessCode));
 
                 WriteObject(rec);
             }
